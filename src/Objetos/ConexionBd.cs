@@ -23,6 +23,7 @@ namespace Dalrazo.Rf.Objetos
         {
             // Keys ignore case, so the "controlador" setting matches regardless of capitalisation.
             controladores = new System.Collections.Generic.Dictionary<string, Func<string, string, string, Action<string>, IDbConnection>>(StringComparer.OrdinalIgnoreCase);
+            controladores.Add("Oracle.ManagedDataAccess", ConexionOracleManagedDataAccess.Conectar);
 
             // Aggregate without a seed throws on an empty sequence, which is why emptiness is
             // checked first.

@@ -1,4 +1,4 @@
-using Funcion;
+using static Dalrazo.Rf.Objetos.Funcion;
 using Dalrazo.Rf.Objetos.Bd.Expresiones;
 using Dalrazo.Rf.Objetos.Bd.Sentencias;
 using System;

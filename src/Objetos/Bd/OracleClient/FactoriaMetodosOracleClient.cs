@@ -1,5 +1,6 @@
-using Funcion;
+using static Dalrazo.Rf.Objetos.Funcion;
 using Dalrazo.Rf.Objetos.Bd.Expresiones;
+using Dalrazo.Rf.Objetos.Bd.OleDb;
 using Dalrazo.Rf.Objetos.Bd.Sentencias;
 using System;
 using System.Collections;
@@ -10,7 +11,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using NombreAttribute = Funcion.NombreAttribute;
+using NombreAttribute = Dalrazo.Rf.Objetos.NombreAttribute;
 using PropertyAttributes = System.Reflection.PropertyAttributes;
 using System.Reflection.Emit;
 
