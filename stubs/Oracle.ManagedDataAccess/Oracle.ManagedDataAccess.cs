@@ -1,8 +1,8 @@
 // Stand-in for Oracle's managed driver (assembly Oracle.ManagedDataAccess), which can't be had
 // here. It holds only the members that Dalrazo.Rf calls and hands every call on to MariaDB through
 // MySqlConnector: "Data Source" takes Oracle's easy-connect form host:port/database, parameters of a
-// stored procedure bind by position (ODP.NET's default), and a RefCursor output parameter receives
-// the rows that the procedure selects.
+// stored procedure bind by position (ODP.NET's default), an empty string goes as NULL (as Oracle
+// keeps it), and a RefCursor output parameter receives the rows that the procedure selects.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -217,7 +217,8 @@ namespace Oracle.ManagedDataAccess.Client
                         : v_nombres[v_posicion++],
                     Direction = v_parametro.Direction,
                     DbType = v_parametro.DbType,
-                    Value = v_parametro.Value ?? DBNull.Value
+                    // Oracle holds an empty string as NULL.
+                    Value = v_parametro.Value == null || "".Equals(v_parametro.Value) ? DBNull.Value : v_parametro.Value
                 };
                 comando.Parameters.Add(v_mysql);
                 v_enlaces.Add(v_mysql, v_parametro);

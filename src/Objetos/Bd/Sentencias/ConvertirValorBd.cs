@@ -38,20 +38,20 @@ namespace Dalrazo.Rf.Objetos.Bd.Sentencias {
             p_codigo.Emit(OpCodes.Ldsfld, typeof(DBNull).GetField("Value"));
             p_codigo.Emit(OpCodes.Ceq);
             p_codigo.Emit(OpCodes.Brfalse_S, valorNoNulo);
-            // On DBNull the extra copy is popped and a zero-initialized T is pushed in its place.
+            // On DBNull the extra copy is popped and a T? with no value is pushed in its place.
             p_codigo.Emit(OpCodes.Pop);
             // Each call to Generar declares a new local.
-            LocalBuilder valorPorDefecto = p_codigo.DeclareLocal(typeof(T));
+            LocalBuilder valorPorDefecto = p_codigo.DeclareLocal(typeof(T?));
             p_codigo.Emit(OpCodes.Ldloca, valorPorDefecto);
-            p_codigo.Emit(OpCodes.Initobj, typeof(T));
+            p_codigo.Emit(OpCodes.Initobj, typeof(T?));
             p_codigo.Emit(OpCodes.Ldloc, valorPorDefecto);
             p_codigo.Emit(OpCodes.Br_S, continuacion);
             p_codigo.MarkLabel(valorNoNulo);
-            // metodo must take the object on the stack and return T, so both paths reach the
-            // Nullable constructor with a T.
+            // metodo must take the object on the stack and return T, which the Nullable
+            // constructor wraps.
             p_codigo.Emit(OpCodes.Call, this.metodo);
-            p_codigo.MarkLabel(continuacion);
             p_codigo.Emit(OpCodes.Newobj, typeof(T?).GetConstructor(new []{typeof(T)}));
+            p_codigo.MarkLabel(continuacion);
         }
     }
 }
