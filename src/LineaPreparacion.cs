@@ -36,7 +36,7 @@ namespace Dalrazo.Rf
         public Cantidad? CantidadPreparada2 => (Cantidad?)DetalleUbicaciones.Sum(d => (decimal?)d.CantidadPreparada2);
 
         /// <summary>
-        /// Worked example: 10 to pick, 3 confirmed and 4 picked leaves 6 pending.
+        /// Worked example: 10 to pick, 3 confirmed and 4 picked leaves 3 pending.
         /// </summary>
         public Cantidad CantidadPendiente => Cantidad - CantidadConfirmada - CantidadPreparada;
 

@@ -161,8 +161,8 @@ namespace Oracle.ManagedDataAccess.Client
         public void Dispose() { comando?.Dispose(); }
 
         /// <summary>
-        /// Runs the command. A RefCursor output parameter gets the rows that come back, read
-        /// whole, so that the connection is free for the next command.
+        /// Runs the command. A RefCursor output parameter gets the rows that come back; the
+        /// connection serves no other command until they are read.
         /// </summary>
         public int ExecuteNonQuery()
         {
@@ -172,8 +172,7 @@ namespace Oracle.ManagedDataAccess.Client
             if (v_cursor == null)
                 v_filas = comando.ExecuteNonQuery();
             else
-                using (var v_lector = comando.ExecuteReader())
-                    v_cursor.Value = new OracleRefCursor(Leer(v_lector));
+                v_cursor.Value = new OracleRefCursor(comando.ExecuteReader());
             foreach (var v_enlace in v_enlaces.Where(p => p.Key.Direction != ParameterDirection.Input))
                 v_enlace.Value.Value = v_enlace.Key.Value;
             return v_filas;
@@ -242,33 +241,19 @@ namespace Oracle.ManagedDataAccess.Client
                 return v_nombres;
             }
         }
-
-        static DataTable Leer(IDataReader p_lector)
-        {
-            var v_tabla = new DataTable();
-            for (int i = 0; i < p_lector.FieldCount; i++)
-                v_tabla.Columns.Add(p_lector.GetName(i), p_lector.GetFieldType(i));
-            var v_valores = new object[p_lector.FieldCount];
-            while (p_lector.Read())
-            {
-                p_lector.GetValues(v_valores);
-                v_tabla.Rows.Add(v_valores);
-            }
-            return v_tabla;
-        }
     }
 }
 
 namespace Oracle.ManagedDataAccess.Types
 {
-    /// <summary>The rows of a cursor that a procedure opened, already read.</summary>
+    /// <summary>The rows that a procedure selects, read as the caller reads the cursor.</summary>
     public sealed class OracleRefCursor : IDisposable
     {
-        readonly DataTable filas;
+        readonly IDataReader filas;
 
-        internal OracleRefCursor(DataTable p_filas) { filas = p_filas; }
+        internal OracleRefCursor(IDataReader p_filas) { filas = p_filas; }
 
-        public IDataReader GetDataReader() { return filas.CreateDataReader(); }
+        public IDataReader GetDataReader() { return filas; }
 
         public void Dispose() { filas.Dispose(); }
     }
