@@ -47,3 +47,64 @@ public class Conexiones
         Assert.NotNull(ConexionBd.ConectarOSalir("root", "", Bd.Origen));
     }
 }
+
+[Collection("Bd")]
+public class ConexionesOracle
+{
+    [Fact]
+    public void Conexion_por_valores_o_por_cadena_con_formato()
+    {
+        var errores = new List<string>();
+        const string cadena = "User Id={0};Password={1};Data Source={2}";
+
+        Assert.Equal(ConnectionState.Closed, ConexionOracleManagedDataAccess.Conectar(cadena, "root", "", Bd.Origen, errores.Add).State);
+        Assert.NotNull(ConexionOracleManagedDataAccess.ConectarOSalir(cadena, "root", "", Bd.Origen));
+        Assert.NotNull(ConexionOracleManagedDataAccess.ConectarOSalir("root", "", Bd.Origen));
+        Assert.Empty(errores);
+
+        Assert.Null(ConexionOracleManagedDataAccess.Conectar("root", "", "127.0.0.1:3306/NO_EXISTE", errores.Add));
+        Assert.Contains("NO_EXISTE", Assert.Single(errores));
+        Assert.Null(ConexionOracleManagedDataAccess.Conectar("root", "", "", errores.Add));
+        Assert.Equal("No se indicó base de datos", errores[1]);
+    }
+}
+
+[Collection("Bd")]
+public class Transacciones
+{
+    static int Insertar(IDbTransaction transaccion, string nombre)
+    {
+        using (var comando = transaccion.Connection.CreateCommand())
+        {
+            comando.Transaction = transaccion;
+            comando.CommandText = "INSERT INTO PARAMETROS VALUES (9, 1, '" + nombre + "', '1')";
+            return comando.ExecuteNonQuery();
+        }
+    }
+
+    static object Parametros()
+    {
+        return Bd.Valor("SELECT GROUP_CONCAT(NOMBRE ORDER BY NOMBRE) FROM PARAMETROS WHERE GRUPO = 9");
+    }
+
+    [Fact]
+    public void Confirma_lo_hecho_y_deshace_si_falla()
+    {
+        Bd.Preparar("");
+        var conexion = Bd.Conectar();
+        var fallo = new InvalidOperationException();
+
+        conexion.Ejecutar(transaccion => { Insertar(transaccion, "A"); });
+        Assert.Same(fallo, Assert.Throws<InvalidOperationException>(() => conexion.Ejecutar(transaccion => { Insertar(transaccion, "B"); throw fallo; })));
+        Assert.Equal(1, conexion.Ejecutar(transaccion => Insertar(transaccion, "C")));
+        Assert.Same(fallo, Assert.Throws<InvalidOperationException>(() => conexion.EjecutarConsulta<int>(transaccion => { Insertar(transaccion, "D"); throw fallo; })));
+        Assert.Equal("A,C", Parametros());
+        Assert.Equal(ConnectionState.Closed, conexion.State);
+
+        conexion.Open();
+        Assert.Equal(1, conexion.EjecutarConsulta(transaccion => Insertar(transaccion, "E")));
+        Assert.Equal(ConnectionState.Open, conexion.State);
+        Assert.Equal("A,C,E", Parametros());
+        Assert.Throws<ArgumentNullException>(() => conexion.Ejecutar((UtilidadesBd.Accion)null));
+    }
+}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Dalrazo.Rf;
 using Dalrazo.Rf.Objetos;
 
