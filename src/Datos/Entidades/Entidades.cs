@@ -31,29 +31,20 @@ namespace Dalrazo.Datos.Entidades
     }
 
     /// <summary>
-    /// A location of a warehouse; two with the same code are the same location. Stock kept with
-    /// no location control stands under Asterisco.
+    /// Something known by its code alone: two of the same class with the same code are the same.
     /// </summary>
-    public sealed class Ubicacion
+    public abstract class EntidadCodificada
     {
-        public static readonly Ubicacion Asterisco = new Ubicacion("*");
-
         public string Codigo { get; private set; }
 
-        Ubicacion(string codigo)
+        protected EntidadCodificada(string codigo)
         {
             Codigo = codigo;
         }
 
-        public static Ubicacion Crear(string codigo)
-        {
-            return new Ubicacion(codigo);
-        }
-
         public override bool Equals(object obj)
         {
-            var otra = obj as Ubicacion;
-            return otra != null && Codigo == otra.Codigo;
+            return obj != null && obj.GetType() == GetType() && Codigo == ((EntidadCodificada)obj).Codigo;
         }
 
         public override int GetHashCode()
@@ -61,56 +52,48 @@ namespace Dalrazo.Datos.Entidades
             return Codigo == null ? 0 : Codigo.GetHashCode();
         }
 
-        public static bool operator ==(Ubicacion una, Ubicacion otra)
+        public static bool operator ==(EntidadCodificada una, EntidadCodificada otra)
         {
             return Equals(una, otra);
         }
 
-        public static bool operator !=(Ubicacion una, Ubicacion otra)
+        public static bool operator !=(EntidadCodificada una, EntidadCodificada otra)
         {
             return !Equals(una, otra);
         }
     }
 
     /// <summary>
-    /// A lot of an item; two with the same code are the same lot. Stock kept with no lot control
-    /// stands under Asterisco.
+    /// A location of a warehouse. Stock kept with no location control stands under Asterisco.
     /// </summary>
-    public sealed class Lote
+    public sealed class Ubicacion : EntidadCodificada
     {
-        public static readonly Lote Asterisco = new Lote("*");
+        public static readonly Ubicacion Asterisco = Crear("*");
 
-        public string Codigo { get; private set; }
-
-        Lote(string codigo)
+        Ubicacion(string codigo) : base(codigo)
         {
-            Codigo = codigo;
+        }
+
+        public static Ubicacion Crear(string codigo)
+        {
+            return new Ubicacion(codigo);
+        }
+    }
+
+    /// <summary>
+    /// A lot of an item. Stock kept with no lot control stands under Asterisco.
+    /// </summary>
+    public sealed class Lote : EntidadCodificada
+    {
+        public static readonly Lote Asterisco = Crear("*");
+
+        Lote(string codigo) : base(codigo)
+        {
         }
 
         public static Lote Crear(string codigo)
         {
             return new Lote(codigo);
-        }
-
-        public override bool Equals(object obj)
-        {
-            var otro = obj as Lote;
-            return otro != null && Codigo == otro.Codigo;
-        }
-
-        public override int GetHashCode()
-        {
-            return Codigo == null ? 0 : Codigo.GetHashCode();
-        }
-
-        public static bool operator ==(Lote uno, Lote otro)
-        {
-            return Equals(uno, otro);
-        }
-
-        public static bool operator !=(Lote uno, Lote otro)
-        {
-            return !Equals(uno, otro);
         }
     }
 
