@@ -172,7 +172,14 @@ public class Almacenes
     {
         Bd.Preparar(Datos + @"
             INSERT INTO PARAMETROS VALUES (9, 1, 'SGA_GAUNITIP_VISUAL', 'DOC');
-            INSERT INTO FACTORES_CONVERSION VALUES (9, 'SIMPLE', 'UNI', 'DOC', 12);");
+            INSERT INTO FACTORES_CONVERSION VALUES (9, 'SIMPLE', 'UNI', 'DOC', 12);
+            INSERT INTO LISTAS_PREPARACION VALUES (9, 1, 'V', 'PV', 52, NULL, NULL, NULL);
+            INSERT INTO LINEAS_PREPARACION VALUES (9, 1, 'V', 'PV', 52, 1, 'SIMPLE', 'W1', 'PV', 700, 1, 24, 2, 12, 1);");
+
+        var linea = ListaPreparacion.Obtener(conector, Bd.Empresa, "PV", 52).Lineas[0];
+        Assert.Equal((Cantidad)1, linea.CantidadPendiente);
+        Assert.Equal((Cantidad)2.5m, linea.DetalleUbicaciones[0].CantidadDisponible);
+        Assert.Equal((Cantidad)1, linea.CantidadPendiente2);
 
         Assert.Equal((Cantidad)2.5m, Existencias("SIMPLE", "W1").Item1);
         Ejecutar(c =>

@@ -144,16 +144,18 @@ namespace Dalrazo.Datos
                 .ToArray();
         }
 
+        /// <summary>A row with its quantities already in display units.</summary>
         sealed class LineaConvertida : Cs_accspy_pkg__DAME_LINEAS_LISTAPREPARACION_RES
         {
             readonly Cs_accspy_pkg__DAME_LINEAS_LISTAPREPARACION_RES l;
-            readonly ConversorUnidades conversor1, conversor2;
 
             public LineaConvertida(Cs_accspy_pkg__DAME_LINEAS_LISTAPREPARACION_RES l, ConversorUnidades conversor1, ConversorUnidades conversor2)
             {
                 this.l = l;
-                this.conversor1 = conversor1;
-                this.conversor2 = conversor2;
+                C_PREP1 = conversor1.AVisualizacion(l.C_PREP1);
+                C_PREP2 = conversor2.AVisualizacion(l.C_PREP2);
+                C_CONF1 = conversor1.AVisualizacion(l.C_CONF1);
+                C_CONF2 = conversor2.AVisualizacion(l.C_CONF2);
             }
 
             public int? N_LIN => l.N_LIN;
@@ -163,30 +165,28 @@ namespace Dalrazo.Datos
             public string GGPEDTIP_COD => l.GGPEDTIP_COD;
             public int? N_PEDIDO => l.N_PEDIDO;
             public int? N_LIN_PED => l.N_LIN_PED;
-            public decimal? C_PREP1 => conversor1.AVisualizacion(l.C_PREP1);
-            public decimal? C_PREP2 => conversor2.AVisualizacion(l.C_PREP2);
-            public decimal? C_CONF1 => conversor1.AVisualizacion(l.C_CONF1);
-            public decimal? C_CONF2 => conversor2.AVisualizacion(l.C_CONF2);
+            public decimal? C_PREP1 { get; }
+            public decimal? C_PREP2 { get; }
+            public decimal? C_CONF1 { get; }
+            public decimal? C_CONF2 { get; }
             public string GAUNITIP_UNI1 => l.GAUNITIP_UNI1;
             public string GAUNITIP_UNI2 => l.GAUNITIP_UNI2;
         }
 
         sealed class UbicacionLoteConvertida : Cs_accspy_pkg__DAME_UBICACIONES_LOTES_RES
         {
-            readonly Cs_accspy_pkg__DAME_UBICACIONES_LOTES_RES u;
-            readonly ConversorUnidades conversor1, conversor2;
-
             public UbicacionLoteConvertida(Cs_accspy_pkg__DAME_UBICACIONES_LOTES_RES u, ConversorUnidades conversor1, ConversorUnidades conversor2)
             {
-                this.u = u;
-                this.conversor1 = conversor1;
-                this.conversor2 = conversor2;
+                GAUBIC_COD = u.GAUBIC_COD;
+                LOTE = u.LOTE;
+                CANTIDAD1 = conversor1.AVisualizacion(u.CANTIDAD1);
+                CANTIDAD2 = conversor2.AVisualizacion(u.CANTIDAD2);
             }
 
-            public string GAUBIC_COD => u.GAUBIC_COD;
-            public string LOTE => u.LOTE;
-            public decimal? CANTIDAD1 => conversor1.AVisualizacion(u.CANTIDAD1);
-            public decimal? CANTIDAD2 => conversor2.AVisualizacion(u.CANTIDAD2);
+            public string GAUBIC_COD { get; }
+            public string LOTE { get; }
+            public decimal? CANTIDAD1 { get; }
+            public decimal? CANTIDAD2 { get; }
         }
     }
 }
