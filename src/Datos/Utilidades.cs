@@ -73,8 +73,7 @@ namespace Dalrazo.Datos
         /// </summary>
         public static ParametroDalrazo ObtenerParametroDalrazo(IContexto contexto, string nombre, IEmpresa empresa, string valorPorDefecto)
         {
-            string valor = contexto.Cs_accspy_pkg.DAME_PARAMETRO(empresa.Grupo.Codigo, empresa.Codigo, nombre, valorPorDefecto);
-            return new ParametroDalrazo(nombre, valor);
+            return new ParametroDalrazo(contexto.Cs_accspy_pkg.DAME_PARAMETRO(empresa.Grupo.Codigo, empresa.Codigo, nombre, valorPorDefecto));
         }
     }
 

@@ -102,16 +102,14 @@ namespace Dalrazo.Datos.Entidades
     }
 
     /// <summary>
-    /// A company parameter and the value it has, or its default.
+    /// The value that a company parameter has, or its default.
     /// </summary>
     public class ParametroDalrazo
     {
-        public string Nombre { get; private set; }
         public string Valor { get; private set; }
 
-        public ParametroDalrazo(string nombre, string valor)
+        public ParametroDalrazo(string valor)
         {
-            Nombre = nombre;
             Valor = valor;
         }
     }
