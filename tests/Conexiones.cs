@@ -60,6 +60,8 @@ public class ConexionesOracle
         Assert.Equal(ConnectionState.Closed, ConexionOracleManagedDataAccess.Conectar(cadena, "root", "", Bd.Origen, errores.Add).State);
         Assert.NotNull(ConexionOracleManagedDataAccess.ConectarOSalir(cadena, "root", "", Bd.Origen));
         Assert.NotNull(ConexionOracleManagedDataAccess.ConectarOSalir("root", "", Bd.Origen));
+        Bd.Ejecutar("CREATE OR REPLACE USER 'clave'@'%' IDENTIFIED BY 'cla;ve'; GRANT ALL ON CS_ACCSPY_PKG.* TO 'clave'@'%';");
+        Assert.NotNull(ConexionOracleManagedDataAccess.Conectar(cadena, "clave", "cla;ve", Bd.Origen, errores.Add));
         Assert.Empty(errores);
 
         Assert.Null(ConexionOracleManagedDataAccess.Conectar("root", "", "127.0.0.1:3306/NO_EXISTE", errores.Add));

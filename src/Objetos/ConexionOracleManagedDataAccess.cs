@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.Common;
 using System.Diagnostics;
 using Oracle.ManagedDataAccess.Client;
 using Dalrazo.Datos;
@@ -64,8 +65,10 @@ namespace Dalrazo.Rf.Objetos
 
             // Placeholders: {0} is the user, {1} the password and {2} the database. Example: "User
             // Id={0};Password={1};Data Source={2}". Any other unescaped brace makes string.Format
-            // throw FormatException, and that exception is not caught here.
-            string connectionString = string.Format(p_cadenaConexion, p_usuario, p_password, p_bd);
+            // throw FormatException, and that exception is not caught here. Each value goes in
+            // quoted as the builder quotes it, so a ';' in the password does not split it into
+            // extra keywords.
+            string connectionString = string.Format(p_cadenaConexion, ValorCadena(p_usuario), ValorCadena(p_password), ValorCadena(p_bd));
 
             return Conectar(connectionString, p_error);
         }
@@ -117,6 +120,15 @@ namespace Dalrazo.Rf.Objetos
                 return null;
             }
             return context;
+        }
+
+        /// <summary>
+        /// El valor tal como queda tras el '=' en una cadena de conexión, entrecomillado si hace falta.
+        /// </summary>
+        private static string ValorCadena(string p_valor)
+        {
+            var v_cadena = new DbConnectionStringBuilder { { "v", p_valor ?? "" } };
+            return v_cadena.ConnectionString.Substring(2);
         }
 
         /// <summary>
