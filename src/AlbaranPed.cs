@@ -30,8 +30,8 @@ namespace Dalrazo.Rf
         public override int GetHashCode()
         {
             // Hashes the same two fields Equals compares, keeping equal headers in the same
-            // bucket; a null Tipo throws here.
-            return Tipo.GetHashCode() ^ Numero.GetHashCode();
+            // bucket; a null Tipo hashes as 0.
+            return (Tipo?.GetHashCode() ?? 0) ^ Numero.GetHashCode();
         }
         public bool Equals(AlbaranPed otro)
         {

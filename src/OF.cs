@@ -52,8 +52,9 @@ namespace Dalrazo.Rf
         
         public override int GetHashCode()
         {
-            // Uses the same four fields as Equals, so equal orders always hash alike.
-            return Empresa.GetHashCode() ^ Tipo.GetHashCode() ^ Numero.GetHashCode() ^ Articulo.GetHashCode();
+            // Uses the same four fields as Equals, so equal orders always hash alike; a null Tipo
+            // hashes as 0.
+            return Empresa.GetHashCode() ^ (Tipo?.GetHashCode() ?? 0) ^ Numero.GetHashCode() ^ Articulo.GetHashCode();
         }
         #endregion
     }

@@ -29,9 +29,9 @@ namespace Dalrazo.Rf
 
         public override int GetHashCode()
         {
-            // Uses the same fields as Equals so that equal orders hash alike; a null Tipo throws
-            // here.
-            return Tipo.GetHashCode() ^ Numero.GetHashCode();
+            // Uses the same fields as Equals so that equal orders hash alike; a null Tipo hashes
+            // as 0.
+            return (Tipo?.GetHashCode() ?? 0) ^ Numero.GetHashCode();
         }
         public bool Equals(PedidoCliente otro)
         {

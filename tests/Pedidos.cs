@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Dalrazo.Datos;
 using Dalrazo.Datos.Entidades;
 using Dalrazo.Rf;
@@ -64,5 +65,9 @@ public class Pedidos
         Assert.Equal(pedido.GetHashCode(), new PedidoCliente("PV", 3, "S", DateTime.Today).GetHashCode());
         Assert.NotEqual(pedido, new PedidoCliente("PV", 4, "A", DateTime.Today));
         Assert.False(pedido.Equals((object)albaran));
+
+        Assert.Contains(new OF(empresa, null, 5, articulo), new HashSet<OF> { new OF(empresa, null, 5, articulo) });
+        Assert.Contains(new AlbaranPed(null, 3, "A", DateTime.Today), new HashSet<AlbaranPed> { new AlbaranPed(null, 3, "C", DateTime.Today) });
+        Assert.Contains(new PedidoCliente(null, 3, "A", DateTime.Today), new HashSet<PedidoCliente> { new PedidoCliente(null, 3, "S", DateTime.Today) });
     }
 }
