@@ -112,9 +112,10 @@ namespace Dalrazo.Rf.Objetos.Bd.Expresiones
 		/// <summary>Posiciona en el mismo sitio que ha quedado sobre la pila. Sirve de parámetro por referencia</summary>
 		public void ObtenerDireccion(ILGenerator p_codigo)
 		{
-			// An input-output argument already holds an address, so Ldarg gives it directly; any
-			// other argument needs Ldarga to take the address of its own slot.
-			if(DeEntradaSalida)
+			// An output or input-output argument is passed by reference and already holds an
+			// address, so Ldarg gives it directly; an input argument needs Ldarga to take the
+			// address of its own slot.
+			if(DeSalida||DeEntradaSalida)
 				p_codigo.Emit(OpCodes.Ldarg,Posicion);
 			else 
 				p_codigo.Emit(OpCodes.Ldarga,Posicion);
