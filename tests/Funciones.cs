@@ -70,8 +70,8 @@ public class Funciones
         var fecha = new DateTime(2026, 12, 13, 10, 20, 30);
 
         var fila = Assert.Single(conexion.EjecutarConsulta(t =>
-            Sql<IEnumerable<IFila>>(t, "SELECT :texto AS TEXTO, :numero AS NUMERO, :fecha AS FECHA", "O'Brien", null, fecha, null).ToArray()));
-        Assert.Equal("O'Brien", fila.TEXTO);
+            Sql<IEnumerable<IFila>>(t, "SELECT :texto AS TEXTO, :numero AS NUMERO, :fecha AS FECHA", "O'Brien@dalrazo.es", null, fecha, null).ToArray()));
+        Assert.Equal("O'Brien@dalrazo.es", fila.TEXTO);
         Assert.Null(fila.NUMERO);
         Assert.Equal(fecha, fila.FECHA);
 

@@ -35,9 +35,11 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb
 					    v_parametro.Precision = p.Precision;
 					    v_parametro.Value = p.Value;
 					    v_nuevosParametros.Add(v_parametro);
+					    return "?";
 				    }
 
-				    return "?";
+				    // A token with no parameter, such as an '@' inside a string literal, stays as it is.
+				    return match.Value;
 			    });
 			// Cleared only after Replace, because the lambda looks up the originals in this same
 			// collection.
