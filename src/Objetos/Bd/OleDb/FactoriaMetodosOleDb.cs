@@ -159,7 +159,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 			Campo v_dataReader = v_enumerador.DefinirCampo("dataReader_", typeof(IDataReader), FieldAttributes.Private);
 
 			Constructor v_constructor = new Constructor(
-				MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig, CallingConventions.Standard, v_enumerador.builder,
+				MethodAttributes.Public | MethodAttributes.HideBySig, CallingConventions.Standard, v_enumerador.builder,
 				p_parametros.Select(p_parametro => p_parametro.ParameterType).ToArray(), p_this =>
 					Sentencia.Luego(Sentencia.Luego(Sentencia.Luego(Sentencia.Luego(Sentencia.Luego(Sentencia.Luego(
 						Sentencia.Nop(),
@@ -179,21 +179,21 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 			// as the typed Current.
 			v_enumerador.Insertar(new Propiedad("Current", System.Reflection.PropertyAttributes.None,
 				new Metodo("get_Current",
-					MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual, typeof(object),
+					MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.NewSlot | MethodAttributes.Virtual, typeof(object),
 					DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))
 				).Sobrecarga(typeof(System.Collections.IEnumerator).GetProperty("Current").GetGetMethod())
 			));
 
 			// Reset always throws. To restart, call GetEnumerator again, which re-runs the query.
 			v_enumerador.Insertar(new Metodo("Reset",
-				MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual | MethodAttributes.Final, typeof(void),
+				MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final, typeof(void),
 				DefinicionParametroMetodo.ParametrosVacios, p_this => 
 					Sentencia.Luego(Sentencia.Throw(Expresion.Instancia(typeof(NotSupportedException))), Sentencia.Return())
 			));
 
 			v_enumerador.Insertar(new Propiedad("Current", System.Reflection.PropertyAttributes.None,
 				new Metodo("get_Current",
-					MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual, v_tipoResultadoElemento,
+					MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.NewSlot | MethodAttributes.Virtual, v_tipoResultadoElemento,
 					DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))
 				).Sobrecarga(v_tipoEnumeradorUniversal.GetProperty("Current").GetGetMethod())
 			));
@@ -203,13 +203,13 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 			// The non-generic GetEnumerator always throws, so this sequence only works through the
 			// typed IEnumerable<T> interface.
 			v_enumerador.Insertar(new Metodo("GetEnumerator",
-				MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual | MethodAttributes.Final, typeof(IEnumerator),
+				MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final, typeof(IEnumerator),
 				DefinicionParametroMetodo.ParametrosVacios, p_this =>
 					Sentencia.Luego(Sentencia.Throw(Expresion.Instancia(typeof(NotSupportedException))), Sentencia.Return())
 			));
 
 			v_enumerador.Insertar(new Metodo("GetEnumerator",
-				MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual | MethodAttributes.Final, v_tipoEnumeradorUniversal,
+				MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final, v_tipoEnumeradorUniversal,
 				DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(
 					Expresion.Instancia(v_constructor, v_campos.Select(p_campo => Expresion.Campo(p_this, p_campo)).ToArray())
 				)
@@ -219,7 +219,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 			// does nothing. The closing trace line is written every time Dispose is called,
 			// including when no query was ever opened.
 			v_enumerador.Insertar(new Metodo("Dispose",
-				MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual | MethodAttributes.Final, typeof(void),
+				MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final, typeof(void),
 				DefinicionParametroMetodo.ParametrosVacios,
 				p_this => Sentencia.Luego(Sentencia.Luego(Sentencia.Luego(
 					Sentencia.Si(Expresion.No(Expresion.Igual(Expresion.Campo(p_this, v_dataReader), Expresion.Nulo)),
@@ -277,7 +277,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 			Variable v_resultado = new Variable(typeof(bool));
 
 			p_enumerador.Insertar(new Metodo("MoveNext",
-				MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual | MethodAttributes.Final, typeof(bool),
+				MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final, typeof(bool),
 				DefinicionParametroMetodo.ParametrosVacios, p_this =>
 			{
 				// LuegoSi appends a step only when its condition holds at build time. So the
@@ -362,7 +362,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 				.ToArray();
 
 			v_tipo.Insertar(new Constructor(
-				MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.RTSpecialName, CallingConventions.HasThis, v_tipo.builder,
+				MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.RTSpecialName, CallingConventions.HasThis, v_tipo.builder,
 				v_propiedades.Select(p_propiedad => p_propiedad.PropertyType).ToArray(), p_this =>
 					Sentencia.Luego(Sentencia.Luego(Sentencia.Nop(),
 						v_campos
@@ -381,7 +381,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 				.Zip(v_campos, (p_info, p_campo) => new { Nombre = p_info.Name, Campo = p_campo })
 				.Select(p_par => new Propiedad(p_par.Nombre, System.Reflection.PropertyAttributes.None,
 					new Metodo("get_" + p_par.Nombre,
-						MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.SpecialName, p_par.Campo.Tipo,
+						MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.SpecialName, p_par.Campo.Tipo,
 						DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, p_par.Campo))
 					)
 				))
@@ -452,7 +452,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 			Campo v_dataReader = v_enumerador.DefinirCampo("dataReader_", typeof(IDataReader), FieldAttributes.Private);
 
 			Constructor v_constructor = new Constructor(
-				MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig, CallingConventions.Standard, v_enumerador.builder,
+				MethodAttributes.Public | MethodAttributes.HideBySig, CallingConventions.Standard, v_enumerador.builder,
 				p_parametros.Select(p_parametro => p_parametro.ParameterType).ToArray(), p_this =>
 					Sentencia.Luego(Sentencia.Luego(Sentencia.Luego(Sentencia.Luego(Sentencia.Luego(Sentencia.Luego(
 						Sentencia.Nop(),
@@ -470,40 +470,40 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 
 			v_enumerador.Insertar(new Propiedad("Current", System.Reflection.PropertyAttributes.None,
 				new Metodo("get_Current",
-					MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual, typeof(object),
+					MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.NewSlot | MethodAttributes.Virtual, typeof(object),
 					DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))
 				).Sobrecarga(typeof(System.Collections.IEnumerator).GetProperty("Current").GetGetMethod())
 			));
 
 			v_enumerador.Insertar(new Metodo("Reset",
-				MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual | MethodAttributes.Final, typeof(void),
+				MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final, typeof(void),
 				DefinicionParametroMetodo.ParametrosVacios, p_this => 
 					Sentencia.Luego(Sentencia.Throw(Expresion.Instancia(typeof(NotSupportedException))), Sentencia.Return())
 			));
 
 			v_enumerador.Insertar(new Propiedad("Current", System.Reflection.PropertyAttributes.None,
 				new Metodo("get_Current",
-					MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual, v_tipoResultadoElemento,
+					MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.NewSlot | MethodAttributes.Virtual, v_tipoResultadoElemento,
 					DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))
 				).Sobrecarga(v_tipoEnumeradorUniversal.GetProperty("Current").GetGetMethod())
 			));
 			CrearMetodo__IEnumerator_MoveNextSql(p_tipos, p_nombreFuncion, p_tipoResultado, p_parametros, p_sql, p_tipoElemento, v_enumerador, v_campos, v_estado, v_current, v_comando, v_dataReader);
 
 			v_enumerador.Insertar(new Metodo("GetEnumerator",
-				MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual | MethodAttributes.Final, typeof(IEnumerator),
+				MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final, typeof(IEnumerator),
 				DefinicionParametroMetodo.ParametrosVacios, p_this =>
 					Sentencia.Luego(Sentencia.Throw(Expresion.Instancia(typeof(NotSupportedException))), Sentencia.Return())
 			));
 
 			v_enumerador.Insertar(new Metodo("GetEnumerator",
-				MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual | MethodAttributes.Final, v_tipoEnumeradorUniversal,
+				MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final, v_tipoEnumeradorUniversal,
 				DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(
 					Expresion.Instancia(v_constructor, v_campos.Select(p_campo => Expresion.Campo(p_this, p_campo)).ToArray())
 				)
 			).Sobrecarga(v_tipoEnumerableUniversal.GetMethod("GetEnumerator")));
 
 			v_enumerador.Insertar(new Metodo("Dispose",
-				MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual | MethodAttributes.Final, typeof(void),
+				MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final, typeof(void),
 				DefinicionParametroMetodo.ParametrosVacios,
 				p_this => Sentencia.Luego(Sentencia.Luego(Sentencia.Luego(
 					Sentencia.Si(Expresion.No(Expresion.Igual(Expresion.Campo(p_this, v_dataReader), Expresion.Nulo)),
@@ -561,7 +561,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 			Variable v_resultado = new Variable(typeof(bool));
 
 			p_enumerador.Insertar(new Metodo("MoveNext",
-				MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.Virtual | MethodAttributes.Final, typeof(bool),
+				MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final, typeof(bool),
 				DefinicionParametroMetodo.ParametrosVacios, p_this =>
 			{
 				ISentencia v_apertura = Sentencia.LuegoSi(Sentencia.LuegoSi(

@@ -160,7 +160,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
 
             Constructor v_constructor =
                 new Constructor(
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig,
+                    MethodAttributes.Public | MethodAttributes.HideBySig,
                     CallingConventions.Standard,
                     v_enumerador.builder,
                     p_parametros.Select(p_parametro => p_parametro.ParameterType).ToArray(),
@@ -179,7 +179,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             v_enumerador.Insertar(
                 new Propiedad("Current", PropertyAttributes.None, new Metodo(
                     "get_Current",
-                    MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.NewSlot,
                     typeof(object), DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))).Sobrecarga(typeof(System.Collections.IEnumerator).GetProperty("Current").GetGetMethod()))
             );
@@ -189,7 +189,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             v_enumerador.Insertar(
                 new Metodo(
                     "Reset",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     typeof(void), DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Throw(Expresion.Instancia(typeof(NotSupportedException)))
                         .Luego(Sentencia.Return())
@@ -199,7 +199,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             v_enumerador.Insertar(
                 new Propiedad("Current", PropertyAttributes.None, new Metodo(
                     "get_Current",
-                    MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.NewSlot,
                     v_interfazElemento, DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))).Sobrecarga(v_tipoResultadoEnumerador.GetProperty("Current").GetGetMethod()))
             );
@@ -225,7 +225,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             v_enumerador.Insertar(
                 new Metodo(
                     "GetEnumerator",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     typeof(System.Collections.IEnumerator), DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Throw(Expresion.Instancia(typeof(NotSupportedException)))
                         .Luego(Sentencia.Return())
@@ -238,7 +238,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             v_enumerador.Insertar(
                 new Metodo(
                     "GetEnumerator",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     v_tipoResultadoEnumerador, DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Return(
                         Expresion.Instancia(
@@ -255,7 +255,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             v_enumerador.Insertar(
                 new Metodo(
                     "Dispose",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     typeof(void), DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Si(Expresion.No(Expresion.Igual(Expresion.Campo(p_this, v_oracleRefCursor), Expresion.Nulo)),
                             Sentencia.Luego(Sentencia.Llamada(Expresion.Campo(p_this, v_oracleRefCursor), "Dispose", typeof(IDisposable)),
@@ -302,7 +302,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             p_enumerador.Insertar(
                 new Metodo(
                     "MoveNext",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     typeof(bool), DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Si(Expresion.Igual(Expresion.Campo(p_this, p_estado), Expresion.Entero(0)),
                         Sentencia.Asignacion(v_transaccion, Expresion.Campo(p_this, p_campos[0]))
@@ -364,7 +364,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             // Argument i + 1 goes to field i because argument 0 is the instance.
             v_tipo.Insertar(
                 new Constructor(
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.RTSpecialName,
+                    MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.RTSpecialName,
                     CallingConventions.HasThis,
                     v_tipo.builder,
                     v_propiedades.Select(p_propiedad => p_propiedad.PropertyType).ToArray(),
@@ -382,7 +382,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
                     .Zip(v_campos, (p_info, p_campo) => new { Nombre = p_info.Name, Campo = p_campo })
                     .Select(p_par => new Propiedad(p_par.Nombre, PropertyAttributes.None, new Metodo(
                         "get_" + p_par.Nombre,
-                        MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.SpecialName,
+                        MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.SpecialName,
                         p_par.Campo.Tipo, DefinicionParametroMetodo.ParametrosVacios,
                         p_this => Sentencia.Return(Expresion.Campo(p_this, p_par.Campo)))))
             );
@@ -570,7 +570,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
 
             Constructor v_constructor =
                 new Constructor(
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig,
+                    MethodAttributes.Public | MethodAttributes.HideBySig,
                     CallingConventions.Standard,
                     v_enumerador.builder,
                     p_parametros.Select(p_parametro => p_parametro.ParameterType).ToArray(),
@@ -588,7 +588,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             v_enumerador.Insertar(
                 new Propiedad("Current", PropertyAttributes.None, new Metodo(
                     "get_Current",
-                    MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.NewSlot,
                     typeof(object), DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))).Sobrecarga(typeof(System.Collections.IEnumerator).GetProperty("Current").GetGetMethod()))
             );
@@ -596,7 +596,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             v_enumerador.Insertar(
                 new Metodo(
                     "Reset",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     typeof(void), DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Throw(Expresion.Instancia(typeof(NotSupportedException)))
                         .Luego(Sentencia.Return())
@@ -606,7 +606,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             v_enumerador.Insertar(
                 new Propiedad("Current", PropertyAttributes.None, new Metodo(
                     "get_Current",
-                    MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.NewSlot,
                     v_interfazElemento, DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))).Sobrecarga(v_tipoResultadoEnumerador.GetProperty("Current").GetGetMethod()))
             );
@@ -628,7 +628,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             v_enumerador.Insertar(
                 new Metodo(
                     "GetEnumerator",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     typeof(System.Collections.IEnumerator), DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Throw(Expresion.Instancia(typeof(NotSupportedException)))
                         .Luego(Sentencia.Return())
@@ -638,7 +638,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             v_enumerador.Insertar(
                 new Metodo(
                     "GetEnumerator",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     v_tipoResultadoEnumerador, DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Return(
                         Expresion.Instancia(
@@ -654,7 +654,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             v_enumerador.Insertar(
                 new Metodo(
                     "Dispose",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     typeof(void), DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Si(Expresion.No(Expresion.Igual(Expresion.Campo(p_this, v_dataReader), Expresion.Nulo)),
                             Sentencia.Luego(Sentencia.Llamada(Expresion.Campo(p_this, v_dataReader), "Dispose", typeof(IDisposable)),
@@ -694,7 +694,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             p_enumerador.Insertar(
                 new Metodo(
                     "MoveNext",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                     typeof(bool), DefinicionParametroMetodo.ParametrosVacios,
                     p_this => Sentencia.Si(Expresion.Igual(Expresion.Campo(p_this, p_estado), Expresion.Entero(0)),
                         Sentencia.Asignacion(v_transaccion, Expresion.Campo(p_this, p_campos[0]))
