@@ -11,6 +11,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using Oracle.ManagedDataAccess.Client;
 using NombreAttribute = Dalrazo.Rf.Objetos.NombreAttribute;
 using PropertyAttributes = System.Reflection.PropertyAttributes;
 using System.Reflection.Emit;
@@ -318,7 +319,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
                                     .Luego(Sentencia.Asignacion(Expresion.Propiedad(p_parametro.ParametroBd, "Value", typeof(IDataParameter)), p_parametro.Descriptor.ComoValorBd(Expresion.Campo(p_this, p_parametro.Campo))))
                             ))
                             .Luego(Sentencia.Asignacion(v_parametroDataReader, Expresion.Llamada(v_comando, "CreateParameter", typeof(IDbCommand))))
-                            .Luego(Sentencia.Asignacion(Expresion.Propiedad(v_parametroDataReader, "OracleDbType", v_tipoParametroBdOracle), Expresion.Entero(121)))
+                            .Luego(Sentencia.Asignacion(Expresion.Propiedad(v_parametroDataReader, "OracleDbType", v_tipoParametroBdOracle), Expresion.Entero((int)OracleDbType.RefCursor)))
                             .Luego(Sentencia.Asignacion(Expresion.Propiedad(v_parametroDataReader, "Direction", typeof(IDataParameter)), Expresion.Entero((int)ParameterDirection.Output)))
                             .Luego(Sentencia.Llamada(v_coleccionParametros, "Add", typeof(IList), v_parametroDataReader))
                             .Luego(Sentencia.Asignacion(Expresion.Campo(p_this, p_comando), v_comando))
