@@ -25,7 +25,7 @@ namespace Dalrazo.Rf
             Lote lote,
             Cantidad disponible,
             Cantidad? disponible2)
-            : this(ubicacion, lote, disponible, (Cantidad)0, disponible2, (Cantidad)0)
+            : this(ubicacion, lote, disponible, 0, disponible2, 0)
         {
         }
 

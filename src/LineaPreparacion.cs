@@ -27,13 +27,13 @@ namespace Dalrazo.Rf
         /// Picked quantity is not stored on the line. It is always the sum over DetalleUbicaciones,
         /// so setting a detail's CantidadPreparada changes this value.
         /// </summary>
-        public Cantidad CantidadPreparada => (Cantidad)DetalleUbicaciones.Sum(d => (decimal)d.CantidadPreparada);
+        public Cantidad CantidadPreparada => DetalleUbicaciones.Sum(d => (decimal)d.CantidadPreparada);
         
         /// <summary>
         /// Sum over nullable decimals skips nulls, so an empty or all-null detail list gives 0
         /// rather than null.
         /// </summary>
-        public Cantidad? CantidadPreparada2 => (Cantidad?)DetalleUbicaciones.Sum(d => (decimal?)d.CantidadPreparada2);
+        public Cantidad? CantidadPreparada2 => DetalleUbicaciones.Sum(d => (decimal?)d.CantidadPreparada2);
 
         /// <summary>
         /// Worked example: 10 to pick, 3 confirmed and 4 picked leaves 3 pending.

@@ -14,7 +14,7 @@ namespace Dalrazo.Rf
         {
             foreach (ILineaPedido linea in pedido.Lineas)
             {
-                if (linea.CantidadPreparada != (Cantidad)0)
+                if (linea.CantidadPreparada != 0)
                     return true;
             }
 

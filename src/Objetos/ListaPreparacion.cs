@@ -161,8 +161,8 @@ namespace Dalrazo.Rf.Objetos
                         DetalleUbicacionVentas detalle = new DetalleUbicacionVentas(
                             Ubicacion.Asterisco,
                             Lote.Asterisco,
-                            (Cantidad)disponible.Value,
-                            (Cantidad)disponible2.Value);
+                            disponible.Value,
+                            disponible2.Value);
 
                         detalles.Add(detalle);
                     }
@@ -186,8 +186,8 @@ namespace Dalrazo.Rf.Objetos
                             DetalleUbicacionVentas detalle = new DetalleUbicacionVentas(
                                 ubicacion,
                                 lote,
-                                (Cantidad)(ubicacionLote.CANTIDAD1 ?? 0),
-                                (Cantidad)(ubicacionLote.CANTIDAD2 ?? 0));
+                                ubicacionLote.CANTIDAD1 ?? 0,
+                                ubicacionLote.CANTIDAD2 ?? 0);
 
                             detalles.Add(detalle);
                         }
