@@ -14,10 +14,9 @@ namespace Dalrazo.Rf
         public static Articulo ObtenerEAN13(IConector conector, IGrupoEmpresas grupo, string codigo, string codificaciones)
         {
             if (conector == null) throw new ArgumentNullException("conector");
-            Articulo art = conector.Ejecutar<Articulo>(
+            return conector.Ejecutar<Articulo>(
                 contexto => ObtenerEAN13(contexto, grupo, codigo, codificaciones)
             );
-            return art;
         }
 
         [Obsolete("Usa IContexto.ObtenerArticulo en lugar de ObtenerEAN13")]

@@ -85,15 +85,13 @@ namespace Dalrazo.Rf
         /// </summary>
         public DetalleUbicacionCompras Clone()
         {
-            DetalleUbicacionCompras clone = new DetalleUbicacionCompras(
+            return new DetalleUbicacionCompras(
                 ubicacion,
                 lote,
                 disponible,
                 preparada,
                 disponible2,
                 preparada2);
-
-            return clone;
         }
     }
 }

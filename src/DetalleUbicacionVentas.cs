@@ -86,15 +86,13 @@ namespace Dalrazo.Rf
         /// </summary>
         public DetalleUbicacionVentas Clone()
         {
-            DetalleUbicacionVentas clone = new DetalleUbicacionVentas(
+            return new DetalleUbicacionVentas(
                 ubicacion,
                 lote,
                 disponible,
                 preparada,
                 disponible2,
                 preparada2);
-
-            return clone;
         }
     }
 }

@@ -91,15 +91,12 @@ namespace Dalrazo.Rf
         {
             // The details are cloned so that picking on the copy leaves the original's picked
             // totals unchanged. Articulo and Almacen references are shared.
-            var clone_detalles = DetalleUbicaciones.Clone();
-            var clone = new LineaPreparacion(Numero, Articulo, Descripcion
+            return new LineaPreparacion(Numero, Articulo, Descripcion
                 , PedTipo, NumPedido, NumLinPedido
                 , Cantidad, Cantidad2
                 , CantidadConfirmada, CantidadConfirmada2
-                , UnidadTipo1, UnidadTipo2, Almacen, clone_detalles
+                , UnidadTipo1, UnidadTipo2, Almacen, DetalleUbicaciones.Clone()
                 );
-
-            return clone;
         }
     }
 }

@@ -23,9 +23,7 @@ namespace Dalrazo.Rf.Objetos.Bd {
             // way they read them from a MetodoDinamico.
             FachadaICustomAttributeProvider decoracionPropiedad = new FachadaICustomAttributeProvider(p_atributos);
             
-            ISentencia sentencia = p_descriptor.InicializacionParametroBd(p_parametroBd, decoracionPropiedad);
-            
-            return sentencia;
+            return p_descriptor.InicializacionParametroBd(p_parametroBd, decoracionPropiedad);
         }
     }
 }

@@ -83,8 +83,7 @@ namespace Dalrazo.Rf.Objetos.Bd {
         
         public Delegate GenerarDelegado(Type p_tipo) {
             DynamicMethod metodo = Generar();
-            Delegate delegado = metodo.CreateDelegate(p_tipo);
-            return delegado;
+            return metodo.CreateDelegate(p_tipo);
         }
     }
 }

@@ -106,8 +106,7 @@ namespace Dalrazo.Rf.Objetos.Bd.Expresiones
 		/// </summary>
 		public T ObtenerAtributo<T>()
 		{
-			T m_valor=atributos.ObtenerAtributo<T>();
-			return m_valor;
+			return atributos.ObtenerAtributo<T>();
 		}
 		/// <summary>Posiciona en el mismo sitio que ha quedado sobre la pila. Sirve de parámetro por referencia</summary>
 		public void ObtenerDireccion(ILGenerator p_codigo)

@@ -48,8 +48,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 				v_metodoDinamico = CrearMetodoEnumerable(p_tipos, v_nombreFuncion, p_tipoDelegado, v_especificacionMetodo, v_tipoResultado, v_parametros, p_config);
 			else v_metodoDinamico = CrearMetodoNonQuery(p_tipos, v_nombreFuncion, v_especificacionMetodo, v_parametros, p_config);
 
-			Delegate v_funcion = v_metodoDinamico.GenerarDelegado(p_tipoDelegado);
-			return v_funcion;
+			return v_metodoDinamico.GenerarDelegado(p_tipoDelegado);
 		}
 
 		/// <summary>
@@ -72,8 +71,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 				v_metodoDinamico = CrearMetodoEnumerableSql(p_tipos, p_sql, p_tipoDelegado, v_especificacionMetodo, v_tipoResultado, v_parametros, p_config);
 			else throw new NotImplementedException();
 
-			Delegate v_funcion = v_metodoDinamico.GenerarDelegado(p_tipoDelegado);
-			return v_funcion;
+			return v_metodoDinamico.GenerarDelegado(p_tipoDelegado);
 		}
 
 		/// <summary>
@@ -83,8 +81,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 		/// </summary>
 		private static IDescriptorTipo ObtenerDescriptor(IDictionary<Type, IDescriptorTipo> p_tipos, Type p_tipo){
 			var v_tipo = p_tipo.IsByRef ? p_tipo.GetElementType() : p_tipo;
-			var v_descriptor = p_tipos[v_tipo];
-			return v_descriptor;
+			return p_tipos[v_tipo];
 		}
 
 		/// <summary>

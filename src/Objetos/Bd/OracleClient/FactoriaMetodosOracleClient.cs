@@ -47,9 +47,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             else
                 v_metodoDinamico = CrearMetodoNonQuery(p_tipos, v_nombreFuncion, v_metodo, v_parametros, p_config);
 
-            Delegate v_delegado = v_metodoDinamico.GenerarDelegado(p_tipoDelegado);
-
-            return v_delegado;
+            return v_metodoDinamico.GenerarDelegado(p_tipoDelegado);
         }
 
         /// <summary>
@@ -73,9 +71,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             else
                 throw new NotImplementedException();
 
-            Delegate v_delegado = v_metodoDinamico.GenerarDelegado(p_tipoDelegado);
-
-            return v_delegado;
+            return v_metodoDinamico.GenerarDelegado(p_tipoDelegado);
         }
 
         static IDescriptorTipo ObtenerDescriptor(IDictionary<Type, IDescriptorTipo> p_tipos, Type p_tipo)
@@ -86,9 +82,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
             if (p_tipo.IsByRef)
                 p_tipo = p_tipo.GetElementType();
 
-            IDescriptorTipo v_descriptor = p_tipos[p_tipo];
-
-            return v_descriptor;
+            return p_tipos[p_tipo];
         }
 
         private static MetodoDinamico CrearMetodoEnumerable(IDictionary<Type, IDescriptorTipo> p_tipos, string p_nombreFuncion, Type p_tipoDelegado, MethodInfo p_especificacionMetodo, Type p_tipoResultado, ParameterInfo[] p_parametros, Config p_config)
@@ -424,8 +418,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OracleClient
                        .LuegoSi(v_parametros.Any(), () => Sentencia.Llamada("WriteLine", typeof(Trace), Expresion.Llamada("Format", typeof(string), Expresion.Propiedad("InvariantCulture", typeof(CultureInfo)), Expresion.Texto(string.Format(">>> {0}({1})", p_nombreFuncion, v_parametros.Select((p_parametro, p_indice) => !p_parametro.Parametro.DeSalida && !p_parametro.Parametro.DeEntradaSalida ? string.Format(p_parametro.Descriptor.FormatoLiteral, "{" + p_indice + "}") : p_parametro.Parametro.Nombre + (p_parametro.Parametro.DeEntradaSalida ? ":=" + string.Format(p_parametro.Descriptor.FormatoLiteral, "{" + p_indice + "}") : "")).Aggregate((a, b) => a + ", " + b))), Expresion.Array<object>(v_parametros.Select(p_parametro => {
                            if (!p_parametro.Parametro.DeEntrada && !p_parametro.Parametro.DeEntradaSalida)
                            {
-                               IExpresion v_expresion = Expresion.Nulo;
-                               return v_expresion;
+                               return Expresion.Nulo;
                            }
                            else
                            {

@@ -147,11 +147,10 @@ namespace Dalrazo.Rf.Objetos.Bd.Sentencias {
             // least one element and Aggregate never throws. The fold nests to the left: with
             // p_primera s and a continuation of c1 and c2, the result is Secuencia(Secuencia(s,
             // c1), c2). An empty continuation returns p_primera unchanged.
-            var composicion = Enumerable.Empty<ISentencia>()
+            return Enumerable.Empty<ISentencia>()
                 .DefaultIfEmpty(p_primera)
                 .Concat(p_continuacion)
                 .Aggregate((a, b) => a.Luego(b));
-            return composicion;
         }
         
         /// <summary>
