@@ -263,11 +263,11 @@ namespace Dalrazo.Rf {
 
         public static bool TryParse(string s, out Cantidad cantidad) {
             decimal d;
-            bool er = decimal.TryParse(s, out d);
+            bool correcto = decimal.TryParse(s, out d);
             // When parsing fails d is zero, so the out value is a zero quantity rather than
             // untouched; callers must check the returned flag.
             cantidad = new Cantidad(d);
-            return er;
+            return correcto;
         }
         #endregion
     }

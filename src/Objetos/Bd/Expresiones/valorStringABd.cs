@@ -19,15 +19,15 @@ namespace Dalrazo.Rf.Objetos.Bd.Expresiones
 		}
 		public void Obtener(ILGenerator p_codigo)
 		{
-			Label m_etiquetaVacia=p_codigo.DefineLabel();
+			Label m_etiquetaNoNula=p_codigo.DefineLabel();
 			valor.Obtener(p_codigo);
 			// Dup keeps a copy on the stack because Brtrue consumes the value it tests.
 			p_codigo.Emit(OpCodes.Dup);
-			p_codigo.Emit(OpCodes.Brtrue,m_etiquetaVacia);
+			p_codigo.Emit(OpCodes.Brtrue,m_etiquetaNoNula);
 			// Only reached on null: drops the null before pushing "".
 			p_codigo.Emit(OpCodes.Pop);
 			p_codigo.Emit(OpCodes.Ldstr,"");
-			p_codigo.MarkLabel(m_etiquetaVacia);
+			p_codigo.MarkLabel(m_etiquetaNoNula);
 		}
 	}
 }

@@ -266,7 +266,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 				Descriptor = ObtenerDescriptor(p_tipos, p_parametro.ParameterType)
 			}).ToArray();
 
-			var v_propiedades_ = v_propiedades.Select((p_propiedad, p_indice) => new {
+			var v_columnas = v_propiedades.Select((p_propiedad, p_indice) => new {
 				Descriptor = ObtenerDescriptor(p_tipos, p_propiedad.PropertyType),
 				Posicion = p_indice
 			}).ToArray();
@@ -331,7 +331,7 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 				return Sentencia.Luego(Sentencia.Luego(Sentencia.LuegoSi(v_lectura,
 					p_config.Traza, () => Sentencia.Llamada("WriteLine", typeof(Trace), Expresion.Llamada("Format", typeof(string), Expresion.Propiedad("InvariantCulture", typeof(CultureInfo)), Expresion.Texto(string.Format("    {0}", v_propiedades.Select((propertyInfo, index) => "{" + index + "}").Aggregate((a, b) => a + "\t" + b))), Expresion.Array<object>(v_propiedades.Select((p_propiedad, p_indice) => Expresion.Llamada(v_dataReader, "get_Item", typeof(IDataRecord), Expresion.Entero(p_indice))).ToArray())))),
 					Sentencia.Asignacion(Expresion.Campo(p_this, p_current), Expresion.Instancia(p_tipoElemento,
-						v_propiedades_.Select(p_propiedad => Expresion.ComoValorNet(
+						v_columnas.Select(p_propiedad => Expresion.ComoValorNet(
 							Expresion.Llamada(v_dataReader, "get_Item", typeof(IDataRecord), Expresion.Entero(p_propiedad.Posicion)), p_propiedad.Descriptor
 						)).ToArray()
 					))),
@@ -607,13 +607,13 @@ namespace Dalrazo.Rf.Objetos.Bd.OleDb {
 					Sentencia.Luego(v_lectura, Sentencia.Llamada("WriteLine", typeof(Trace), Expresion.Llamada("Format", typeof(string), Expresion.Propiedad("InvariantCulture", typeof(CultureInfo)), Expresion.Texto(string.Format("    {0}", v_propiedades.Select((propertyInfo, index) => "{" + index + "}").Aggregate((a, b) => a + "\t" + b))), Expresion.Array<object>(v_propiedades.Select((p_propiedad, p_indice) => Expresion.Llamada(v_dataReader, "get_Item", typeof(IDataRecord), Expresion.Entero(p_indice))).ToArray())))),
 					p_tipoResultado != typeof(IEnumerable<IProxyDataRecord>), () =>
 					{
-						var v_propiedades_ = v_propiedades.Select((p_propiedad, p_indice) => new {
+						var v_columnas = v_propiedades.Select((p_propiedad, p_indice) => new {
 							Descriptor = ObtenerDescriptor(p_tipos, p_propiedad.PropertyType),
 							Posicion = p_indice
 						}).ToArray();
 
 						return Sentencia.Asignacion(Expresion.Campo(p_this, p_current), Expresion.Instancia(p_tipoElemento,
-							v_propiedades_.Select(p_propiedad => Expresion.ComoValorNet(
+							v_columnas.Select(p_propiedad => Expresion.ComoValorNet(
 								Expresion.Llamada(v_dataReader, "get_Item", typeof(IDataRecord), Expresion.Entero(p_propiedad.Posicion)), p_propiedad.Descriptor
 							)).ToArray()
 						));
