@@ -7,7 +7,7 @@ using Dalrazo.Rf;
 using Dalrazo.Rf.Objetos;
 using Xunit;
 
-#pragma warning disable CS0618 // ObtenerEAN13 is obsolete, and still a job of the library
+#pragma warning disable CS0618 // ObtenerEAN13 is obsolete, and still part of the library
 
 [Collection("Bd")]
 public class Almacenes
